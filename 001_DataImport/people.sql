@@ -1,0 +1,5 @@
+CREATE TABLE IF NOT EXISTS people (
+	id INT PRIMARY KEY,
+	name VARCHAR(50) NULL,
+	born DATE NULL
+);
