@@ -19,10 +19,13 @@ namespace Tests
 
 		readonly string commandElement;
 
+		readonly string connectionString;
+
 		protected ImportTests(string config, string commandElement)
 		{
 			this.config = config;
 			this.commandElement = commandElement;
+			connectionString = ((ImporterBase)Config().Importer).ConnectionString;
 			Query("DELETE FROM people");
 		}
 
@@ -72,7 +75,7 @@ namespace Tests
 		{
 			using (TConnection c = new TConnection())
 			{
-				c.ConnectionString = ((ImporterBase)Config().Importer).ConnectionString;
+				c.ConnectionString = connectionString;
 				c.Open();
 				DbCommand cmd = c.CreateCommand();
 				cmd.CommandText = sql;
