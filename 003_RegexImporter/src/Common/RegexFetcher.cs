@@ -251,9 +251,15 @@ namespace RegexImporter.Common
 		{
 			this.Importer.Open();
 
-			int ret = this.fetchImpl(s, fm);
-
-			this.Importer.Close();
+			int ret;
+			try
+			{
+				ret = this.fetchImpl(s, fm);
+			}
+			finally
+			{
+				this.Importer.Close();
+			}
 
 			return ret;
 		}
@@ -262,9 +268,15 @@ namespace RegexImporter.Common
 		{
 			this.Importer.Open();
 
-			int ret = fetchImpl(filename, recursive);
-
-			this.Importer.Close();
+			int ret;
+			try
+			{
+				ret = fetchImpl(filename, recursive);
+			}
+			finally
+			{
+				this.Importer.Close();
+			}
 
 			return ret;
 		}
