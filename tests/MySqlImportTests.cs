@@ -10,11 +10,11 @@ namespace Tests
 	/// <summary>
 	/// The shipped config.xml against MariaDB.
 	/// </summary>
-	public class MySqlImportTests : ImportTests<MySqlConnection>
+	public class MySqlImportTests : ImportTests<MySqlConnection, MySqlException>
 	{
 		const string Insert = "INSERT INTO people (id, name, born) VALUES (@id, @name, @born)";
 
-		public MySqlImportTests() : base("config.xml", "MySQLImporterCommand") {}
+		public MySqlImportTests() : base("config.xml", "MySQLImporterCommand", "@") {}
 
 		[Fact]
 		public void ShippedConfigBuildsImporterParamBuilderAndCommands()

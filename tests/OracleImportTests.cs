@@ -10,11 +10,11 @@ namespace Tests
 	/// The Oracle importer of config.oracle.xml on the stand-in for System.Data.OracleClient,
 	/// against PostgreSQL.
 	/// </summary>
-	public class OracleImportTests : ImportTests<NpgsqlConnection>
+	public class OracleImportTests : ImportTests<NpgsqlConnection, OracleException>
 	{
 		const string Insert = "INSERT INTO people (id, name, born) VALUES (:id, :name, :born)";
 
-		public OracleImportTests() : base("config.oracle.xml", "OracleImporterCommand") {}
+		public OracleImportTests() : base("config.oracle.xml", "OracleImporterCommand", ":") {}
 
 		[Fact]
 		public void RowsLandWithTheirValuesAndNullStringsAsNull()

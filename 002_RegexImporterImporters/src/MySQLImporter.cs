@@ -22,7 +22,8 @@ namespace RegexImporter.Importers
 			int current = 0;
 			int count = Commands.Count;
 			int result = 0;
-			MySqlException error = null;
+			MySqlException error = null, lost = null;
+			int row = -1;
 			bool getout = true;
 			// The first command whose RegMatch pattern matches the regex name handles the record.
 			// With no match nothing runs and 0 is returned.
@@ -36,8 +37,9 @@ namespace RegexImporter.Importers
 			foreach(ParamsCollection rowParams in rows)
 			{
 				getout = false;
+				row++;
 				// After a ProceedNext failure, later commands whose pattern also matches are tried
-				// in order until one succeeds or is skipped.
+				// in order, with the same row of their own parameters, until one succeeds or is skipped.
 				for(int j = current; j < count && ! getout; j++)
 				{
 					if(current == j)
@@ -70,7 +72,7 @@ namespace RegexImporter.Importers
 							try
 							{
 								((MySQLImporterCommand)Commands[j]).Connection = cnn;
-								Commands[j].Parameters = ParamBuilder.CreateParams(Commands[j].Parameters, m, fm).RootParams;
+								Commands[j].Parameters = ParamBuilder.CreateParams(Commands[j].Parameters, m, fm)[row];
 								result+=((MySQLImporterCommand)Commands[j]).ExecuteNonQuery();
 								getout = true;
 							}
@@ -87,12 +89,14 @@ namespace RegexImporter.Importers
 						}
 					}
 				}
+				if(!getout)
+					lost = error;
 			}
-			// If getout is false, the last row ended on ProceedNext with no later command handling
-			// it, so that error is rethrown.
-			if(getout)
+			// A row that ended on ProceedNext with no later command handling it rethrows its error
+			// once the other rows are done.
+			if(lost == null)
 				return result;
-			throw error;
+			throw lost;
 
 		}
 

@@ -105,14 +105,14 @@ namespace RegexImporter.Importers
 
 		/// <summary>
 		/// The first command whose RegMatch fits runs for every row. Later commands that fit are
-		/// tried only while the row is not imported, and they use root params only. Break and
-		/// unknown values rethrow. Skip counts the row as done. ProceedNext keeps the exception and
-		/// moves on.
+		/// tried only while the row is not imported, with the same row of their own params. Break
+		/// and unknown values rethrow. Skip counts the row as done. ProceedNext keeps the exception
+		/// and moves on.
 		/// </summary>
 		public override int Import(RegexExtent r, RegexExtent fr, Match m, Match fm) 
 		{
-			int i = 0, res = 0, j, cnt = this.Commands.Count;
-			OracleException ex = null;
+			int i = 0, res = 0, j, cnt = this.Commands.Count, row = -1;
+			OracleException ex = null, lost = null;
 			bool imported = true;			
 
 			for (;i < cnt && !Regex.IsMatch(r.RegexName, this.commands[i].RegMatch); i++) ;
@@ -125,6 +125,7 @@ namespace RegexImporter.Importers
 			foreach(ParamsCollection prms in coll) 
 			{
 				imported = false;
+				row++;
 				for (j = i; j < cnt && !imported; j++) 
 				{
 					if (i == j) 
@@ -166,7 +167,7 @@ namespace RegexImporter.Importers
 					{
 						try {
 							((OracleImporterCommand)this.Commands[j]).Connection = this.cnn;
-							this.Commands[j].Parameters = ParamBuilder.CreateParams(this.Commands[j].Parameters, m, fm).RootParams;
+							this.Commands[j].Parameters = ParamBuilder.CreateParams(this.Commands[j].Parameters, m, fm)[row];
 							res += ((OracleImporterCommand)this.Commands[j]).ExecuteNonQuery();
 							imported = true;
 						} catch(OracleException e) 
@@ -192,11 +193,12 @@ namespace RegexImporter.Importers
 					}
 	
 				}
+				if (!imported) lost = ex;
 			}
 
-			// Only the state after the last row decides whether the kept exception is thrown.
-			if (imported) return res;
-			throw ex;
+			// A row that no command imported throws its kept exception once the other rows are done.
+			if (lost == null) return res;
+			throw lost;
 		}
 
 	}
