@@ -35,6 +35,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WithoutANullStringValuesStay()
+		{
+			RegexFetcher f = Config();
+			((ImporterBase)f.Importer).ParamBuilder = new DefaultParamBuilder();
+			Assert.Equal(1, Import(f, People.Split('\n')[0]));
+			Assert.Equal("Ann Smith", Query("SELECT name FROM people WHERE id = 1"));
+		}
+
+		[Fact]
 		public void RegMatchPicksTheCommand()
 		{
 			Assert.Equal(3, Import(Config("^other$", "INSERT INTO nowhere VALUES (@id)", "Break", "^person$", Insert, "Break"), People));

@@ -7,7 +7,8 @@ namespace RegexImporter.ParamBuilders
 	[XmlTypeAttribute("ParamBuilder")]	
 	public class DefaultParamBuilder : IParamBuilder
 	{
-		private System.Text.RegularExpressions.Regex nullRegex = new System.Text.RegularExpressions.Regex("");
+		// An empty NullString stands for empty values only.
+		private System.Text.RegularExpressions.Regex nullRegex = new System.Text.RegularExpressions.Regex("^$");
 	
 		protected RegexExtent contentRegex;
 		
@@ -34,7 +35,7 @@ namespace RegexImporter.ParamBuilders
 			set 
 			{
 				nullString = value; 
-				nullRegex = new System.Text.RegularExpressions.Regex(nullString);
+				nullRegex = new System.Text.RegularExpressions.Regex(nullString == "" ? "^$" : nullString);
 			}
 		}
 
