@@ -25,11 +25,17 @@ namespace Tests
 
 		readonly string prefix;
 
+		/// <summary>
+		/// The shipped INSERT, with the provider's parameter prefix.
+		/// </summary>
+		protected readonly string Insert;
+
 		protected ImportTests(string config, string commandElement, string prefix)
 		{
 			this.config = config;
 			this.commandElement = commandElement;
 			this.prefix = prefix;
+			Insert = "INSERT INTO people (id, name, born) VALUES (" + prefix + "id, " + prefix + "name, " + prefix + "born)";
 			connectionString = ((ImporterBase)Config().Importer).ConnectionString;
 			Query("DELETE FROM people");
 		}
@@ -82,7 +88,6 @@ namespace Tests
 		[Fact]
 		public void EachRowOfAMatchTakesItsOwnValuesAndAFailedRowIsReported()
 		{
-			string insert = "INSERT INTO people (id, name, born) VALUES (" + prefix + "id, " + prefix + "name, " + prefix + "born)";
 			// Row 5 is there already, so its insert fails in the middle of each match.
 			Query("INSERT INTO people (id, name) VALUES (5, 'old')");
 
@@ -93,11 +98,11 @@ namespace Tests
 				return f;
 			};
 
-			RegexFetcher next = rowPerLine(Config(".*", insert, "ProceedNext", ".*", "UPDATE people SET name = " + prefix + "name WHERE id = " + prefix + "id", "Break"));
+			RegexFetcher next = rowPerLine(Config(".*", Insert, "ProceedNext", ".*", "UPDATE people SET name = " + prefix + "name WHERE id = " + prefix + "id", "Break"));
 			Assert.Equal(3, Import(next, "4;Dan;01.02.2000\n5;Eve;03.04.2001\n6;Fay;05.06.2002"));
 			Assert.Equal("Eve", Query("SELECT name FROM people WHERE id = 5"));
 
-			RegexFetcher alone = rowPerLine(Config(".*", insert, "ProceedNext"));
+			RegexFetcher alone = rowPerLine(Config(".*", Insert, "ProceedNext"));
 			Assert.Throws<TError>(() => Import(alone, "7;Gus;01.02.2000\n5;Eve;03.04.2001\n8;Hal;05.06.2002"));
 			Assert.Equal(1L, Query("SELECT COUNT(*) FROM people WHERE id = 8"));
 		}

@@ -12,8 +12,6 @@ namespace Tests
 	/// </summary>
 	public class MySqlImportTests : ImportTests<MySqlConnection, MySqlException>
 	{
-		const string Insert = "INSERT INTO people (id, name, born) VALUES (@id, @name, @born)";
-
 		public MySqlImportTests() : base("config.xml", "MySQLImporterCommand", "@") {}
 
 		[Fact]

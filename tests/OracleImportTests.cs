@@ -12,8 +12,6 @@ namespace Tests
 	/// </summary>
 	public class OracleImportTests : ImportTests<NpgsqlConnection, OracleException>
 	{
-		const string Insert = "INSERT INTO people (id, name, born) VALUES (:id, :name, :born)";
-
 		public OracleImportTests() : base("config.oracle.xml", "OracleImporterCommand", ":") {}
 
 		[Fact]
