@@ -12,11 +12,11 @@ service mariadb start
 mysql -e "CREATE DATABASE IF NOT EXISTS regeximporter;
 	CREATE USER IF NOT EXISTS 'regeximporter'@'localhost' IDENTIFIED BY 'regeximporter';
 	GRANT ALL ON regeximporter.* TO 'regeximporter'@'localhost';"
-mysql regeximporter < 001_DataImport/people.sql
+mysql regeximporter < DataImport/people.sql
 service postgresql start
 su postgres -c psql >/dev/null <<'SQL'
 SELECT 'CREATE ROLE regeximporter LOGIN PASSWORD ''regeximporter''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'regeximporter')\gexec
 SELECT 'CREATE DATABASE regeximporter OWNER regeximporter' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'regeximporter')\gexec
 SQL
-PGPASSWORD=regeximporter psql -q -h localhost -U regeximporter regeximporter -f 001_DataImport/people.sql
+PGPASSWORD=regeximporter psql -q -h localhost -U regeximporter regeximporter -f DataImport/people.sql
 dotnet test tests/Tests.csproj
