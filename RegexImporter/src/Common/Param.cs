@@ -71,8 +71,8 @@ namespace RegexImporter.Common
 		}
 
 		/// <summary>
-		/// This overload takes scale before precision. The overloads at 74 and 91 take precision
-		/// before scale, so check the argument order when calling.
+		/// This overload takes scale before precision. The overloads that also take a value take
+		/// precision before scale, so check the argument order when calling.
 		/// </summary>
 		public Param(string regexGroupName, string paramName, string paramType, int size, byte scale, byte precision)
 		{
