@@ -172,8 +172,7 @@ namespace RegexImporter.Common
 	
 		public object GetDatabaseTypeAsObject()
 		{
-			Utils.TypeConverter tConverter = new Utils.TypeConverter();			
-			return tConverter.GetDatabaseTypeFromString(this.DatabaseType);
+			return new Utils.TypeConverter().GetDatabaseTypeFromString(this.DatabaseType);
 		}		
 	}
 

@@ -250,35 +250,27 @@ namespace RegexImporter.Common
 		public int Fetch(Stream s, Match fm)
 		{
 			this.Importer.Open();
-
-			int ret;
 			try
 			{
-				ret = this.fetchImpl(s, fm);
+				return this.fetchImpl(s, fm);
 			}
 			finally
 			{
 				this.Importer.Close();
 			}
-
-			return ret;
 		}
 
 		public int Fetch(string filename, bool recursive)
 		{
 			this.Importer.Open();
-
-			int ret;
 			try
 			{
-				ret = fetchImpl(filename, recursive);
+				return fetchImpl(filename, recursive);
 			}
 			finally
 			{
 				this.Importer.Close();
 			}
-
-			return ret;
 		}
 
 		int fetchImpl(Stream s, Match fm)

@@ -57,9 +57,9 @@ namespace RegexImporter.ParamBuilders
 				// The test is unanchored. For example, a NullString of "NULL" also matches
 				// "NULLABLE" and gives DBNull.
 				if (nullRegex.IsMatch(m.Groups[p.RegexGroupName].Value))
-					((Param) p).Value = DBNull.Value;
+					p.Value = DBNull.Value;
 				else
-					((Param) p).Value = t.Convert(p, m.Groups[p.RegexGroupName].Value);				
+					p.Value = t.Convert(p, m.Groups[p.RegexGroupName].Value);				
 			}
 
 			return ret;
